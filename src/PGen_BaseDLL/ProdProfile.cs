@@ -1,0 +1,6 @@
+namespace Library
+{
+    public class ProdProfile
+    {
+    }
+}
