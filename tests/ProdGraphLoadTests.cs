@@ -1,5 +1,6 @@
 using System;
 using System.Diagnostics;
+using System.IO;
 using System.Net;
 using System.Net.Sockets;
 using System.Windows.Forms;
@@ -77,6 +78,20 @@ namespace PGen_BaseDLL.Tests
         {
             Exception TheError = Assert.Throws<Exception>(() => ProdGraphLoad.Invoke(Dir, "SamplePlan", new ProdProfile(), new Packet(), Inputs(string.Empty), new Packet(), new Packet(), new Graph()));
             Assert.StartsWith("ProdGraphLoad.Invoke - Error in class \"SamplePlan\" (Sample savings plan Version 1.0) {", TheError.Message);
+        }
+
+        [Fact]
+        public void GraphFileInReadsBackAnEscapedValue()
+        {
+            Graph TheGraph = new Graph();
+            string TheFile = Path.GetTempFileName();
+
+            TheGraph["Note"] = "a <b> & \"c\"";
+            File.WriteAllText(TheFile, TheGraph.MarkupOut(true));
+            TheGraph = new Graph();
+            TheGraph.FileIn(TheFile);
+            File.Delete(TheFile);
+            Assert.Equal("a <b> & \"c\"", TheGraph["Note"]);
         }
 
         [Fact]
