@@ -13,7 +13,6 @@ namespace PGen_BaseDLL.Tests
     {
         private string Dir = AppDomain.CurrentDomain.BaseDirectory.TrimEnd('/') + "/";
         private Process Server;
-        private string Url;
 
         private Packet Inputs(string a_years)
         {
@@ -29,16 +28,17 @@ namespace PGen_BaseDLL.Tests
         private Graph Fetch(string a_key)
         {
             TcpListener ThePort;
+            string TheUrl;
             Graph TheGraph;
 
             ThePort = new TcpListener(IPAddress.Loopback, 0);
             ThePort.Start();
-            Url = "http://127.0.0.1:" + ((IPEndPoint)ThePort.LocalEndpoint).Port + "/";
+            TheUrl = "http://127.0.0.1:" + ((IPEndPoint)ThePort.LocalEndpoint).Port + "/";
             ThePort.Stop();
-            Server = Process.Start(new ProcessStartInfo("mono", "ProductServer.exe " + Url + " " + Dir + " gate key") { WorkingDirectory = Dir, UseShellExecute = false, RedirectStandardOutput = true });
+            Server = Process.Start(new ProcessStartInfo("mono", "ProductServer.exe " + TheUrl + " " + Dir + " gate key") { WorkingDirectory = Dir, UseShellExecute = false, RedirectStandardOutput = true });
             Server.StandardOutput.ReadLine();
             TheGraph = new Graph();
-            ProdGraphLoad.Service(new Form(), new ProxySetup(), Url, 10000, "gate", a_key, "SamplePlan", new Packet(), Inputs("3"), new Packet(), new Packet(), TheGraph);
+            ProdGraphLoad.Service(new Form(), new ProxySetup(), TheUrl, 10000, "gate", a_key, "SamplePlan", new Packet(), Inputs("3"), new Packet(), new Packet(), TheGraph);
             return TheGraph;
         }
 
