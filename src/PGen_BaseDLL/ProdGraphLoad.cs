@@ -37,16 +37,16 @@ namespace Library
             The_error = string.Empty;
 
             string the_file;
-            string the_namespace;
+            string the_class;
             the_file = a_dir + a_name + ".DLL";
-            the_namespace = a_name + "." + a_name;
+            the_class = a_name + "." + a_name;
 
             AssemblyResolve TheAssemblyResolve = new AssemblyResolve(a_dir);
             AppDomain.CurrentDomain.AssemblyResolve += TheAssemblyResolve.EventHandler;
             try
             {
                 TheAssembly = AssemblyUtility.Get(the_file);
-                TheType = TheAssembly.GetType(the_namespace);
+                TheType = TheAssembly.GetType(the_class);
                 if (TheType == null)
                 {
                     The_error = "Cannot find class \"" + a_name + "\" in file \"" + the_file + "\"";
@@ -107,16 +107,16 @@ namespace Library
             The_error = string.Empty;
 
             string the_file;
-            string the_namespace;
+            string the_class;
             the_file = a_dir + a_name + ".DLL";
-            the_namespace = a_name + "." + a_name;
+            the_class = a_name + "." + a_name;
 
             AssemblyResolve TheAssemblyResolve = new AssemblyResolve(a_dir);
             AppDomain.CurrentDomain.AssemblyResolve += TheAssemblyResolve.EventHandler;
             try
             {
                 TheAssembly = AssemblyUtility.Get(the_file);
-                TheType = TheAssembly.GetType(the_namespace);
+                TheType = TheAssembly.GetType(the_class);
                 if (TheType == null)
                 {
                     The_error = "Cannot find class \"" + a_name + "\" in file \"" + the_file + "\"";
