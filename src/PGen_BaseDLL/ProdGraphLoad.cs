@@ -185,7 +185,6 @@ namespace Library
             {
                 string The_service;
                 string The_command;
-                string ResultXMLText;
                 string MarkupData;
                 string TheResult;
                 XmlDocument ResultDOM;
@@ -224,14 +223,13 @@ namespace Library
                 MarkupData += "</Data>\r\n";
                 MarkupData = MyXMLText.Collapse(MarkupData);
                 TheResult = Convert.ToBase64String((new MD5CryptoServiceProvider()).ComputeHash((new UTF8Encoding()).GetBytes(MarkupData + the_key)));
-                ResultXMLText = MarkupData;
 
                 ResultDOM = new XmlDocument();
                 TheService = proxy_setup.GetManager();
                 TheService.Parent = owner;
                 TheService.Url = the_url;
                 TheService.Timeout = the_timeout;
-                ResultDOM.LoadXml(TheService.Service(ResultXMLText, TheResult));
+                ResultDOM.LoadXml(TheService.Service(MarkupData, TheResult));
                 if (ResultDOM["Data"]["Error"] != null)
                 {
                     throw new Exception(ResultDOM["Data"]["Error"].GetAttribute("Data"));
