@@ -186,7 +186,7 @@ namespace Library
                 string The_service;
                 string The_command;
                 string MarkupData;
-                string TheResult;
+                string TheCheck;
                 XmlDocument ResultDOM;
                 ManagerObj TheService;
                 string TheFile;
@@ -222,14 +222,14 @@ namespace Library
                 MarkupData += "\t</Parameter>\r\n";
                 MarkupData += "</Data>\r\n";
                 MarkupData = MyXMLText.Collapse(MarkupData);
-                TheResult = Convert.ToBase64String((new MD5CryptoServiceProvider()).ComputeHash((new UTF8Encoding()).GetBytes(MarkupData + the_key)));
+                TheCheck = Convert.ToBase64String((new MD5CryptoServiceProvider()).ComputeHash((new UTF8Encoding()).GetBytes(MarkupData + the_key)));
 
                 ResultDOM = new XmlDocument();
                 TheService = proxy_setup.GetManager();
                 TheService.Parent = owner;
                 TheService.Url = the_url;
                 TheService.Timeout = the_timeout;
-                ResultDOM.LoadXml(TheService.Service(MarkupData, TheResult));
+                ResultDOM.LoadXml(TheService.Service(MarkupData, TheCheck));
                 if (ResultDOM["Data"]["Error"] != null)
                 {
                     throw new Exception(ResultDOM["Data"]["Error"].GetAttribute("Data"));
