@@ -188,7 +188,7 @@ namespace Library
                 string MarkupData;
                 string TheCheck;
                 XmlDocument ResultDOM;
-                ManagerObj TheService;
+                ManagerObj TheManager;
                 string TheFile;
                 XmlNodeList TheNodes;
                 int TheCount;
@@ -225,11 +225,11 @@ namespace Library
                 TheCheck = Convert.ToBase64String((new MD5CryptoServiceProvider()).ComputeHash((new UTF8Encoding()).GetBytes(MarkupData + the_key)));
 
                 ResultDOM = new XmlDocument();
-                TheService = proxy_setup.GetManager();
-                TheService.Parent = owner;
-                TheService.Url = the_url;
-                TheService.Timeout = the_timeout;
-                ResultDOM.LoadXml(TheService.Service(MarkupData, TheCheck));
+                TheManager = proxy_setup.GetManager();
+                TheManager.Parent = owner;
+                TheManager.Url = the_url;
+                TheManager.Timeout = the_timeout;
+                ResultDOM.LoadXml(TheManager.Service(MarkupData, TheCheck));
                 if (ResultDOM["Data"]["Error"] != null)
                 {
                     throw new Exception(ResultDOM["Data"]["Error"].GetAttribute("Data"));
